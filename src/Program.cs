@@ -44,10 +44,9 @@ namespace RedisFlush
             // Perform the flush
             try
             {
-                System.Net.EndPoint[] all = redis.GetEndPoints();
                 // Only the first endpoint is flushed, so with several configured servers the
                 // others keep their data.
-                IServer server = redis.GetServer(all[0]);
+                IServer server = redis.GetServer(redis.GetEndPoints()[0]);
                 server.FlushAllDatabases();
             }
             catch (Exception exc)
